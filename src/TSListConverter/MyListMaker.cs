@@ -141,7 +141,7 @@ namespace MediaCenter.TSListConverter.AddIn
             foreach (ListMakerItem l in listItems)
             {
                 if (l != null)
-                    numItems++;
+                    numItems += CountFiles(l);
 
             }
 
@@ -152,10 +152,20 @@ namespace MediaCenter.TSListConverter.AddIn
             {
 
                 WriteItem(0, l);
-                curItem++;
             }
 
 
+        }
+
+        // A playlist's files are converted one by one, so progress counts them.
+        private static int CountFiles(ListMakerItem lmi)
+        {
+            if (lmi.MediaType != MediaType.Playlist)
+                return 1;
+            int files = 0;
+            foreach (ListMakerItem l in lmi.ChildItems)
+                files += CountFiles(l);
+            return files;
         }
 
         private void OnProgressUpdate(object source, EventArgs e)
@@ -253,12 +263,12 @@ namespace MediaCenter.TSListConverter.AddIn
                     if (szTS == "0")
                         iProgressPercent = 1.0F;
 
-                    float i = 1.0F / this.numItems;
-                    _progressPercentage = curItem * i + iProgressPercent * i;
+                    _progressPercentage = (curItem + iProgressPercent) / this.numItems;
 
 
                     OnProgressUpdate(null, null);
                 }
+                curItem++;
             }
         }
 
