@@ -38,8 +38,9 @@ foreach (string path in args[1..])
         Array.Sort(files, StringComparer.Ordinal);
         foreach (string file in files)
         {
-            item.ChildItems.Add(Video(file));
-            item.ByteSize += new FileInfo(file).Length;
+            ListMakerItem child = Video(file);
+            item.ChildItems.Add(child);
+            item.ByteSize += child.ByteSize;
         }
     }
     list.Items.Add(item);
