@@ -31,8 +31,9 @@ Console.WriteLine("icons: {0}, {1}, {2}", brand.MainIcon, brand.ViewListIcon, br
 ListMakerList list = new ListMakerList { ListTitle = args[0] };
 foreach (string path in args[1..])
 {
-    ListMakerItem item = Directory.Exists(path) ? new ListMakerItem { Filename = path, MediaType = MediaType.Playlist } : Video(path);
-    if (item.MediaType == MediaType.Playlist)
+    bool folder = Directory.Exists(path);
+    ListMakerItem item = folder ? new ListMakerItem { Filename = path, MediaType = MediaType.Playlist } : Video(path);
+    if (folder)
     {
         string[] files = Directory.GetFiles(path);
         Array.Sort(files, StringComparer.Ordinal);

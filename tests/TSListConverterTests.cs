@@ -57,7 +57,7 @@ public class TSListConverterTests : IDisposable
             progress.Add(app.ProgressPercentage);
         });
         SpinWait.SpinUntil(() => completions.Count > 0, TimeSpan.FromSeconds(60));
-        Thread.Sleep(700);
+        Thread.Sleep(700); // a completion reported too early is followed by another within half a second
         app.Uninitialize();
         return (progress, completions);
     }
