@@ -109,9 +109,15 @@ public class TSListConverterTests : IDisposable
     public void CancelClearsTheListAndEndsTheProgress()
     {
         TSListConverter app = Initialized();
-        app.ItemAdded(Video("a", 1000));
+        ListMakerList list = new ListMakerList { ListTitle = "" };
+        list.Items.AddRange(new[] { Video("a", 1000), Video("b", 1000) });
+        app.ItemAdded(list.Items[0]);
+        app.Launch(list, null, null);
+        Thread.Sleep(100);
         app.Cancel();
+        Thread.Sleep(700); // past the converter's next poll
         Assert.Equal((0L, 0, 1.0F), (app.ByteUsed, app.ItemUsed, app.ProgressPercentage));
+        Assert.False(File.Exists(list.Items[1].Filename + ".dvr-ms"));
     }
 
     [Fact]

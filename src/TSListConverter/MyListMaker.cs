@@ -26,6 +26,7 @@ namespace MediaCenter.TSListConverter.AddIn
 
         private float _progressPercentage = 0.0F;
         private Thread _thread;
+        private volatile bool _cancelled = false;
 
         // Callback functions call this function to tell us how far along the task is.
         private ProgressChangedEventHandler _pce = null;
@@ -60,6 +61,7 @@ namespace MediaCenter.TSListConverter.AddIn
             }
             catch (Exception)
             {
+                throw;
             }
         }
 
@@ -115,6 +117,7 @@ namespace MediaCenter.TSListConverter.AddIn
         public virtual void Launch(ListMakerList lml, ProgressChangedEventHandler pce, CompletionEventHandler ce)
         {
             _progressPercentage = 0.0F;
+            _cancelled = false;
             _pce = pce;
             _ce = ce;
             _lml = lml;
@@ -195,6 +198,8 @@ namespace MediaCenter.TSListConverter.AddIn
 
         private void WriteItem(int depth, ListMakerItem lmi)
         {
+            if (_cancelled)
+                return;
 
             if (lmi.MediaType == MediaType.Playlist)
             {
@@ -255,10 +260,12 @@ namespace MediaCenter.TSListConverter.AddIn
                 {
 
                     Thread.Sleep(500);
+                    if (_cancelled)
+                        return;
                     szTS = sbeApp.get_SbeProperty("CURPACKET");
                     if (szTS.Length == 0)
                         szTS = lPSize.ToString();
-                    iProgressPercent = float.Parse(szTS) / lPSize;
+                    iProgressPercent = lPSize > 0 ? float.Parse(szTS) / lPSize : 0;
                     szTS = sbeApp.get_SbeProperty("STATUS");
                     if (szTS == "0")
                         iProgressPercent = 1.0F;
@@ -324,6 +331,7 @@ namespace MediaCenter.TSListConverter.AddIn
 
         public virtual void Cancel()
         {
+            _cancelled = true;
             _byteUsed = 0;
             _itemUsed = 0;
             _progressPercentage = 1.0f;
