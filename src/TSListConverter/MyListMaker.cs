@@ -247,30 +247,30 @@ namespace MediaCenter.TSListConverter.AddIn
                 }
 
                 sbeApp.SbeExecute("CONVERT", "");
-                float iProgressPercent = 0;
+                float fileProgress = 0;
 
-                long lPSize = 0;
-                string szTS;
+                long maxPacket = 0;
+                string szValue;
 
-                szTS = sbeApp.get_SbeProperty("MAXPACKET");
-                if (szTS.Length > 0)
-                    lPSize = long.Parse(szTS);
+                szValue = sbeApp.get_SbeProperty("MAXPACKET");
+                if (szValue.Length > 0)
+                    maxPacket = long.Parse(szValue);
 
-                while (iProgressPercent < 1.0)
+                while (fileProgress < 1.0)
                 {
 
                     Thread.Sleep(500);
                     if (_cancelled)
                         return;
-                    szTS = sbeApp.get_SbeProperty("CURPACKET");
-                    if (szTS.Length == 0)
-                        szTS = lPSize.ToString();
-                    iProgressPercent = lPSize > 0 ? float.Parse(szTS) / lPSize : 0;
-                    szTS = sbeApp.get_SbeProperty("STATUS");
-                    if (szTS == "0")
-                        iProgressPercent = 1.0F;
+                    szValue = sbeApp.get_SbeProperty("CURPACKET");
+                    if (szValue.Length == 0)
+                        szValue = maxPacket.ToString();
+                    fileProgress = maxPacket > 0 ? float.Parse(szValue) / maxPacket : 0;
+                    szValue = sbeApp.get_SbeProperty("STATUS");
+                    if (szValue == "0")
+                        fileProgress = 1.0F;
 
-                    _progressPercentage = (curItem + iProgressPercent) / this.numItems;
+                    _progressPercentage = (curItem + fileProgress) / this.numItems;
 
 
                     OnProgressUpdate(null, null);
